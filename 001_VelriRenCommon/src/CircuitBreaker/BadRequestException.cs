@@ -1,0 +1,11 @@
+using System;
+
+namespace VelriRen.Common.CircuitBreaker
+{
+  public class BadRequestException : Exception
+  {
+    public BadRequestException()
+    {
+    }
+  }
+}

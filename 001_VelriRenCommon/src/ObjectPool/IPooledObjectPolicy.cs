@@ -1,0 +1,8 @@
+namespace VelriRen.Common.ObjectPool
+{
+  public interface IPooledObjectPolicy<T>
+  {
+    T Create();
+    bool Return(T obj);
+  }
+}

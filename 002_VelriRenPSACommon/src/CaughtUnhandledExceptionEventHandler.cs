@@ -1,0 +1,4 @@
+namespace VelriRen.PSA.Common
+{
+	public delegate void CaughtUnhandledExceptionEventHandler(object sender, CaughtUnhandledExceptionEventArgs args);
+}

@@ -1,0 +1,9 @@
+namespace VelriRen.PSA.Common
+{
+	public enum SortTypeInfo
+	{
+		None = 0,
+		Ascending = 1,
+		Descending = 2
+	}
+}
