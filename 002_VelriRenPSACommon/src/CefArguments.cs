@@ -1,4 +1,4 @@
-using Velriren.PSA.Login;
+using VelriRen.PSA.Login;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -140,7 +140,7 @@ namespace VelriRen.PSA.Common
         }
         private static void deleteFolderContents(System.IO.DirectoryInfo folder)
         {
-            foreach (FileInfo file in folder.GetFiles())
+            foreach (System.IO.FileInfo file in folder.GetFiles())
             {
                 try
                 {

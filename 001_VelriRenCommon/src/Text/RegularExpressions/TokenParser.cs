@@ -105,7 +105,7 @@ namespace VelriRen.Common.Text.RegularExpressions
     private bool noTokenMatch(string text)
     {
       return text.ToLower()
-                 .Contains(parsingRule.ToLower());
+                 .Contains(Regex.Unescape(parsingRule).ToLower());
     }
 
     private bool tokenMatches(string text, out Dictionary<string, string> parsed)
