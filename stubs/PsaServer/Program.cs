@@ -133,7 +133,7 @@ namespace PsaServer
         static string fault(string message)
         {
             return "<soap:Fault><faultcode>soap:Client</faultcode><faultstring>" + SecurityElement.Escape(message) +
-                   "</faultstring></soap:Fault>";
+                   "</faultstring><detail /></soap:Fault>";
         }
 
         static void answerFile(HttpListenerContext context, string file)

@@ -9,7 +9,7 @@ namespace VelriRen.PSA.Login.Common
 {
 	public class ClientConfig
 	{
-		public const string CefDirectoryName = @"cef\";
+		public static readonly string CefDirectoryName = "cef" + Path.DirectorySeparatorChar;
 		public const string CefName = "VelriRen.exe";
 		public const string AppUserModelId = @"velriren.psa";
 
@@ -196,7 +196,7 @@ namespace VelriRen.PSA.Login.Common
 		public static async Task<string> GetCacheDirectoryAsync(string memberId, string psaSite, string psaDir, string companyName)
 		{
 			var controlsDir = await GetControlsDirectoryAsync(memberId, psaSite, psaDir, companyName);
-			return $"{controlsDir}\\cache\\";
+			return $"{controlsDir}{Path.DirectorySeparatorChar}cache{Path.DirectorySeparatorChar}";
 		}
 
 		public static string GetCachePath()
@@ -213,7 +213,7 @@ namespace VelriRen.PSA.Login.Common
 
 		public static string GetCachePath(string rootPath)
 		{
-			return Path.Combine(rootPath, @"cache\");
+			return Path.Combine(rootPath, "cache" + Path.DirectorySeparatorChar);
 		}
 
 		public static string GetLoginAssemblyPath()
@@ -269,7 +269,7 @@ namespace VelriRen.PSA.Login.Common
 			cache = System.IO.Path.Combine(cache, psaSite.Replace(":", "_"));
 			cache = System.IO.Path.Combine(cache, companyName);
 			cache = System.IO.Path.Combine(cache, memberId);
-			cache += @"\";
+			cache += Path.DirectorySeparatorChar;
 			return versionRootDir = cache;
 		}
 
@@ -283,21 +283,21 @@ namespace VelriRen.PSA.Login.Common
 		{
 			checkParameters(memberId, psaSite, companyName);
 			var rootDirectory = await GetVersionRootDirectoryAsync(memberId, psaSite, psaDir, companyName);
-			return System.IO.Path.Combine(rootDirectory, "controls") + @"\";
+			return System.IO.Path.Combine(rootDirectory, "controls") + Path.DirectorySeparatorChar;
 		}
 
 		public static async Task<string> GetDataDirectoryAsync(string memberId, string psaSite, string psaDir, string companyName)
 		{
 			checkParameters(memberId, psaSite, companyName);
 			var rootDirectory = await GetVersionRootDirectoryAsync(memberId, psaSite, psaDir, companyName);
-			return System.IO.Path.Combine(rootDirectory, "data") + @"\";
+			return System.IO.Path.Combine(rootDirectory, "data") + Path.DirectorySeparatorChar;
 		}
 
 		public static async Task<string> GetImageCacheDirectoryAsync(string memberId, string psaSite, string psaDir, string companyName)
 		{
 			checkParameters(memberId, psaSite, companyName);
 			var rootDirectory = await GetVersionRootDirectoryAsync(memberId, psaSite, psaDir, companyName);
-			return System.IO.Path.Combine(rootDirectory, "images") + @"\";
+			return System.IO.Path.Combine(rootDirectory, "images") + Path.DirectorySeparatorChar;
 		}
 
 		/// <summary>
@@ -307,7 +307,7 @@ namespace VelriRen.PSA.Login.Common
 		public static string GetVelriRenStartupApplicationPath()
 		{
 			var programFilesFolder = Environment.ExpandEnvironmentVariables("%ProgramW6432%");
-			var startupAppPath = Path.Combine(programFilesFolder, "velriren\\psa.net\\VelriRenManage.exe");
+			var startupAppPath = Path.Combine(programFilesFolder, "velriren", "psa.net", "VelriRenManage.exe");
 			if (File.Exists(startupAppPath))
 			{
 				return startupAppPath;
@@ -315,7 +315,7 @@ namespace VelriRen.PSA.Login.Common
 			else
 			{
 				var programFiles86Folder = Environment.ExpandEnvironmentVariables("%ProgramFiles(x86)%");
-				startupAppPath = Path.Combine(programFiles86Folder, "velriren\\psa.net\\VelriRenManage.exe");
+				startupAppPath = Path.Combine(programFiles86Folder, "velriren", "psa.net", "VelriRenManage.exe");
 				return File.Exists(startupAppPath) ? startupAppPath : null;
 			}
 		}
@@ -342,13 +342,13 @@ namespace VelriRen.PSA.Login.Common
 		public static string GetRootPath(PsaAppFilesLocation filesLocation, PsaCacheFilesLocation cacheLocation)
 		{
 			var cache = Environment.GetFolderPath(getCacheFilesLocation(filesLocation));
-			cache = Path.Combine(cache, "VelriRen\\");
+			cache = Path.Combine(cache, "VelriRen" + Path.DirectorySeparatorChar);
 
 			switch (cacheLocation)
 			{
 				case PsaCacheFilesLocation.Psa:
 				{
-					cache = Path.Combine(cache, "psa\\");
+					cache = Path.Combine(cache, "psa" + Path.DirectorySeparatorChar);
 				}
 				break;
 			}
