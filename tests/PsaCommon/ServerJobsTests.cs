@@ -159,9 +159,9 @@ namespace VelriRen.Tests.PsaCommon
         [Fact]
         public void HtmlAuthenticationFormRaisesAuthenticationSucceededWithThePagesAuthParams()
         {
-            string authParams = null;
-            var thread = new Thread(() =>
+            var authParams = UiThread.Run(() =>
             {
+                string signedInParams = null;
                 var form = new HtmlAuthenticationForm(new HtmlAuthenticationForm.AuthenticationDetails
                 {
                     Site = server.Site,
@@ -171,15 +171,13 @@ namespace VelriRen.Tests.PsaCommon
                 });
                 form.AuthenticationSucceeded += (sender, e) =>
                 {
-                    authParams = e.AuthParams;
+                    signedInParams = e.AuthParams;
                     form.Close();
                 };
-                Application.Run(form);
+                form.ShowDialog();
+                return signedInParams;
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
 
-            Assert.True(thread.Join(TimeSpan.FromSeconds(30)), "the form did not close");
             var signedIn = JObject.Parse(authParams);
             Assert.Equal(PsaServerFixture.Company, (string)signedIn["companyName"]);
             Assert.Equal(PsaServerFixture.Member, (string)signedIn["memberId"]);

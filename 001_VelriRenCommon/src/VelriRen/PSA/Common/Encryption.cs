@@ -129,6 +129,7 @@ namespace VelriRen.PSA.Common
       var arr = Encoding.Unicode.GetBytes(key);
       var iv = Encoding.Unicode.GetBytes("1234567890123456");
       var rj = SymmetricAlgorithm.Create();
+      Array.Resize(ref iv, rj.BlockSize / 8);
       var mStream = new MemoryStream();
       var io = new CryptoStream(mStream, rj.CreateDecryptor(arr, iv), CryptoStreamMode.Write);
       io.Write(btArray, 0, btArray.Length);
@@ -150,6 +151,7 @@ namespace VelriRen.PSA.Common
       var bytesKey = Encoding.Unicode.GetBytes(key);
       var bytesIv = Encoding.Unicode.GetBytes("1234567890123456");
       var symmetricAlgorithm = SymmetricAlgorithm.Create();
+      Array.Resize(ref bytesIv, symmetricAlgorithm.BlockSize / 8);
       var memoryStream = new MemoryStream();
 
       var cryptoStream = new CryptoStream(memoryStream,
