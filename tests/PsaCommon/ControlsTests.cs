@@ -135,7 +135,7 @@ namespace VelriRen.Tests.PsaCommon
         private class TypedTextBox : TextBoxWithHintText
         {
             public void Press(Keys key) => OnKeyDown(new KeyEventArgs(key));
-            public void Leave() => OnLostFocus(EventArgs.Empty);
+            public void LoseFocus() => OnLostFocus(EventArgs.Empty);
         }
 
         [Fact]
@@ -162,7 +162,7 @@ namespace VelriRen.Tests.PsaCommon
                 Assert.Equal("s3cret", box.Text);
 
                 box.Text = "";
-                box.Leave();
+                box.LoseFocus();
                 Assert.Equal("", box.Text);
                 Assert.Equal("Password", shown());
                 Assert.Equal('\0', box.PasswordChar);
