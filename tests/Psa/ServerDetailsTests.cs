@@ -15,7 +15,6 @@ namespace VelriRen.Tests.Psa
         public ServerDetailsTests(PsaServerFixture server)
         {
             this.server = server;
-            WebServiceCommunication.CommunicationType = WebServiceCommunicationType.HTTP;
         }
 
         [Fact]

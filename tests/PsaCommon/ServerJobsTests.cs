@@ -47,7 +47,6 @@ namespace VelriRen.Tests.PsaCommon
         public ServerJobsTests(PsaServerFixture server)
         {
             this.server = server;
-            WebServiceCommunication.CommunicationType = WebServiceCommunicationType.HTTP;
         }
 
         [Fact]
