@@ -132,6 +132,22 @@ namespace VelriRen.Tests.PsaCommon
             });
         }
 
+        [Fact]
+        public void BrowserFillsItsParentAndTakesNoDrops()
+        {
+            UiThread.Run(() =>
+            {
+                using (var form = new Form { ClientSize = new Size(320, 240) })
+                {
+                    var browser = new PsaWebBrowser();
+                    form.Controls.Add(browser);
+
+                    Assert.Equal(form.ClientRectangle, browser.Bounds);
+                    Assert.False(browser.AllowExternalDrop);
+                }
+            });
+        }
+
         private class TypedTextBox : TextBoxWithHintText
         {
             public void Press(Keys key) => OnKeyDown(new KeyEventArgs(key));
