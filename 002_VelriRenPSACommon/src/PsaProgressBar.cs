@@ -127,7 +127,7 @@ namespace VelriRen.PSA.Common
         {
             Graphics g = e.Graphics;
             g.Clear(BackColor);
-            float m = _min != _max ? _value / ((float)_max - (float)_min) : 0f;
+            float m = _min != _max ? (_value - _min) / ((float)_max - (float)_min) : 0f;
             int x = (int)(Width * m);
 
             Rectangle borderBound = new Rectangle(margin, margin, Width - 1 - margin, Height - 1 - margin);

@@ -49,6 +49,7 @@ namespace VelriRen.Tests.Common
 
         private class Results { }
         private class Opening { }
+        private class TimingOut { }
 
         [Fact]
         public void ExecuteAnswersTheResultOrTheFallback()
@@ -78,6 +79,20 @@ namespace VelriRen.Tests.Common
             Assert.Equal(4, command.Runs);
             Assert.False(command.CircuitBreaker.IsOpen());
             Assert.Equal(0, command.CircuitBreaker.Metrics.GetTotalFailures());
+        }
+
+        [Fact]
+        public void TimeoutsAloneOpenIt()
+        {
+            var command = new Command<TimingOut>(() => { Thread.Sleep(400); return "late"; }, minimumRequestVolume: 2);
+            for (var i = 0; i < 3; i++)
+            {
+                Assert.Equal("fallback", command.Execute());
+            }
+            Assert.True(command.CircuitBreaker.IsOpen());
+
+            Assert.Equal("fallback", command.Execute());
+            Assert.Equal(3, command.Runs);
         }
     }
 }

@@ -75,8 +75,7 @@ namespace VelriRen.Tests.Common
             var encrypted = await Encryption.RijndaelEncryptStringAsync("secret", key);
 
             Assert.Matches("^([0-9]{3})+$", encrypted);
-            // the plain text's UTF-16 bytes come back, a character each
-            Assert.Equal("s\0e\0c\0r\0e\0t\0", Encryption.RijndaelDecryptString(encrypted, key));
+            Assert.Equal("secret", Encryption.RijndaelDecryptString(encrypted, key));
         }
 
         [Fact]

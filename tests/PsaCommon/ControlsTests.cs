@@ -129,6 +129,12 @@ namespace VelriRen.Tests.PsaCommon
                 Assert.Equal(Color.White.ToArgb(), picture.GetPixel(150, 6).ToArgb());
                 var dark = Enumerable.Range(80, 40).SelectMany(x => Enumerable.Range(4, 16).Select(y => picture.GetPixel(x, y))).Count(pixel => pixel.R < 80 && pixel.G < 80 && pixel.B < 80);
                 Assert.True(dark > 10, "no text was drawn");
+
+                // the filled part starts at Min
+                bar = new PsaProgressBar { Size = new Size(200, 24), BackColor = Color.White, BarColor = Color.Red, DarkBarColor = Color.DarkRed, Min = 50, Max = 150, Value = 100 };
+                bar.DrawToBitmap(picture, new Rectangle(0, 0, 200, 24));
+                Assert.True(isRed(90, 12));
+                Assert.False(isRed(110, 12));
             });
         }
 

@@ -135,7 +135,7 @@ namespace VelriRen.Common.CircuitBreaker
     {
       lock (lockObj)
       {
-        return timeWindows.Sum(t => t.SuccessCount + t.FailureCount);
+        return timeWindows.Sum(t => t.SuccessCount + t.FailureCount + t.TimeoutCount);
       }
     }
 

@@ -137,12 +137,7 @@ namespace VelriRen.PSA.Common
       io.Flush();
       io.Close();
       var bytes = mStream.ToArray();
-      var bld = new StringBuilder(bytes.Length);
-      foreach (byte b in bytes)
-      {
-        bld.Append((char) (b));
-      }
-      return bld.ToString();
+      return Encoding.Unicode.GetString(bytes);
     }
 
     public static async System.Threading.Tasks.Task<string> RijndaelEncryptStringAsync(string plainText, string key)
