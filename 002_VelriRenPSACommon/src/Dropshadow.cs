@@ -27,6 +27,8 @@ namespace VelriRen.PSA.Common
             form.Resize += onFormChanged;
             form.VisibleChanged += onFormChanged;
             form.Activated += onFormChanged;
+            // Mono raises VisibleChanged before the form's window is mapped, when it cannot be brought to front yet
+            form.Shown += onFormChanged;
             form.FormClosed += onFormClosed;
         }
 
@@ -37,7 +39,13 @@ namespace VelriRen.PSA.Common
             get
             {
                 var createParams = base.CreateParams;
-                createParams.ExStyle |= WS_EX_TOOLWINDOW | WS_EX_NOACTIVATE;
+                createParams.ExStyle |= WS_EX_NOACTIVATE;
+                // under X11 Mono makes a tool window a utility window, which window managers such as Openbox keep
+                // above the program's other windows, the form among them
+                if (Environment.OSVersion.Platform != PlatformID.Unix)
+                {
+                    createParams.ExStyle |= WS_EX_TOOLWINDOW;
+                }
                 return createParams;
             }
         }
@@ -77,6 +85,7 @@ namespace VelriRen.PSA.Common
                 form.Resize -= onFormChanged;
                 form.VisibleChanged -= onFormChanged;
                 form.Activated -= onFormChanged;
+                form.Shown -= onFormChanged;
                 form.FormClosed -= onFormClosed;
             }
             base.Dispose(disposing);

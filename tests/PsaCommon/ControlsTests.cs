@@ -81,6 +81,18 @@ namespace VelriRen.Tests.PsaCommon
             });
         }
 
+        private static int screenColor(int x, int y)
+        {
+            using (var pixel = new Bitmap(1, 1))
+            {
+                using (var graphics = Graphics.FromImage(pixel))
+                {
+                    graphics.CopyFromScreen(x, y, 0, 0, new Size(1, 1));
+                }
+                return pixel.GetPixel(0, 0).ToArgb();
+            }
+        }
+
         [Fact]
         public void PsaFormOpensStyledAndTheCloseButtonCancelsIt()
         {
@@ -94,6 +106,14 @@ namespace VelriRen.Tests.PsaCommon
                 var shadow = Application.OpenForms.OfType<Dropshadow>().Single();
                 Assert.True(shadow.Visible);
                 Assert.Equal(Rectangle.Inflate(shown.Bounds, 7, 7), shadow.Bounds);
+                // on the screen the form stands above its shadow
+                for (var i = 0; i < 10; i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(30);
+                }
+                Assert.Equal(PsaStyle.BackgroundColor.ToArgb(), screenColor(shown.Left + 200, shown.Top + 150));
+                Assert.Equal(PsaStyle.FormShadowColor.ToArgb(), screenColor(shown.Left - 3, shown.Top + 150));
                 typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(close, new object[] { EventArgs.Empty });
             });
 
