@@ -9,7 +9,7 @@ namespace VelriRen.Common
     {
         public static void GeneratePrivateKeys(out string publicKey, out string publicAndPrivateKey)
         {
-            using (var rsa = new RSACryptoServiceProvider())
+            using (var rsa = new RSACryptoServiceProvider(2048))
             {
                 publicKey = rsa.ToXmlString(false);
                 publicAndPrivateKey = rsa.ToXmlString(true);

@@ -129,7 +129,7 @@ namespace VelriRen.Common
 
     public string DetailToString()
     {
-      return Detail.OuterXml;
+      return Detail?.OuterXml;
     }
 
     public static ExceptionDetails GetExceptionDetails(SoapException e)
@@ -143,8 +143,8 @@ namespace VelriRen.Common
         return details;
       }
 
-      details.text = e.Detail.SelectSingleNode("//text").InnerText;
-      details.type = e.Detail.SelectSingleNode("//type").InnerText;
+      details.text = e.Detail.SelectSingleNode("//text | //Text").InnerText;
+      details.type = e.Detail.SelectSingleNode("//type | //Type").InnerText;
       return details;
     }
 

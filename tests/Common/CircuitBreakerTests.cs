@@ -94,5 +94,47 @@ namespace VelriRen.Tests.Common
             Assert.Equal("fallback", command.Execute());
             Assert.Equal(3, command.Runs);
         }
+
+        private static CircuitBreaker newBreaker(int numWindows, int millisecondsPerWindow)
+        {
+            return new CircuitBreaker(new CircuitBreakerCommandProperties
+            {
+                NumWindows = numWindows,
+                MillisecondsPerWindow = millisecondsPerWindow,
+                FailurePercentage = 50,
+                MinimumRequestVolume = 2,
+                SecondsBetweenHalfOpenState = 1,
+            });
+        }
+
+        [Fact]
+        public void OnlyTheHalfOpenProbesSuccessClosesIt()
+        {
+            var breaker = newBreaker(10, 1000);
+            for (var i = 0; i < 3; i++)
+            {
+                breaker.MarkFailure(0.5);
+            }
+            Thread.Sleep(1300);
+            Assert.True(breaker.AllowRequest(0.9));
+
+            breaker.MarkSuccess(0.1);
+            Assert.True(breaker.IsOpen());
+            breaker.MarkSuccess(0.9);
+            Assert.False(breaker.IsOpen());
+        }
+
+        [Fact]
+        public void FailuresOlderThanAllItsWindowsNoLongerCount()
+        {
+            var breaker = newBreaker(2, 100);
+            breaker.MarkFailure(0.1);
+            breaker.MarkFailure(0.2);
+            Thread.Sleep(350);
+
+            breaker.MarkSuccess(0.3);
+            Assert.False(breaker.IsOpen());
+            Assert.Equal(0, breaker.Metrics.GetTotalFailures());
+        }
     }
 }

@@ -39,6 +39,9 @@ namespace VelriRen.Tests.Common
             byte[] encryptedKey;
             AsymmetricEncryption.GeneratePrivateKeys(out publicKey, out privateKey);
             AsymmetricEncryption.GeneratePrivateKeys(out otherPublicKey, out otherPrivateKey);
+            var rsa = new System.Security.Cryptography.RSACryptoServiceProvider();
+            rsa.FromXmlString(publicKey);
+            Assert.Equal(2048, rsa.KeySize);
 
             AsymmetricEncryption.Encrypt("licence 42", publicKey, out encryptedData, out encryptedKey);
 
@@ -60,9 +63,9 @@ namespace VelriRen.Tests.Common
             var withKey = Encryption.Encrypt("acme-42", "k3y");
             Assert.NotEqual(withDefaultKey, Encryption.Encrypt("Password1!", "k3y"));
             Assert.Equal("acme-42", Encryption.Decrypt(withKey, "k3y"));
-            // an empty key swaps to the other direction with the default key
-            Assert.Equal(Encryption.Decrypt("acme-42"), Encryption.Encrypt("acme-42", ""));
-            Assert.Equal(Encryption.Encrypt("acme-42"), Encryption.Decrypt("acme-42", ""));
+            // an empty key means the default key
+            Assert.Equal(withDefaultKey, Encryption.Encrypt("Password1!", ""));
+            Assert.Equal("Password1!", Encryption.Decrypt(withDefaultKey, ""));
             Assert.Equal("", Encryption.Encrypt(""));
         }
 

@@ -32,6 +32,8 @@ namespace VelriRen.Tests.Common
             var coded = new PsaFaultException("field too long", 1042);
             Assert.Equal("VelriRen", coded.Actor);
             Assert.Contains("<errorDetail><Text>field too long</Text><Type>Other</Type><ErrorCode>1042</ErrorCode></errorDetail>", coded.DetailToString());
+            Assert.Equal("field too long", PsaFaultException.GetExceptionDetails(coded).text);
+            Assert.Equal("Other", PsaFaultException.GetExceptionDetails(coded).type);
 
             var detail = new XmlDocument();
             detail.LoadXml("<detail><text>custom</text><type>MissingField</type></detail>");

@@ -65,7 +65,7 @@ namespace VelriRen.Tests.Common
             Assert.True(new[] { "Alpha", "Beta" }.Contains("beta", StringComparison.OrdinalIgnoreCase));
             Assert.False(new[] { "Alpha", "Beta" }.Contains("beta", StringComparison.Ordinal));
             Assert.True(new[] { 3, 12 }.Contains("12", StringComparison.Ordinal));
-            Assert.False(new[] { 3, 0 }.Contains("0", StringComparison.Ordinal));
+            Assert.True(new[] { 3, 0 }.Contains("0", StringComparison.Ordinal));
             Assert.True(new[] { 3, 0 }.Contains(null, StringComparison.Ordinal));
             Assert.Throws<ArgumentNullException>(() => ((IEnumerable<int>)null).Contains("1", StringComparison.Ordinal));
 

@@ -77,10 +77,12 @@ namespace VelriRen.Common.CircuitBreaker
           }
           if (evt == CircuitEvent.SuccessMark)
           {
-            if ((double)info - halfOpenExecutionId < .01)
+            if (Math.Abs((double)info - halfOpenExecutionId) < .01)
             {
               metrics.Reset();
               this.state = CircuitState.Closed;
+              timer?.Dispose();
+              timer = null;
             }
           }
         break;

@@ -55,7 +55,9 @@ namespace VelriRen.Common.CircuitBreaker
         }
         else
         {
-          if ((DateTime.UtcNow - lastWindowStart.Value).TotalMilliseconds > _properties.MillisecondsPerWindow)
+          // one window for each span that passed: the empty ones push out as many old windows
+          var passed = (DateTime.UtcNow - lastWindowStart.Value).TotalMilliseconds;
+          for (var added = 0; added < _properties.NumWindows && passed > _properties.MillisecondsPerWindow; added++, passed -= _properties.MillisecondsPerWindow)
           {
             lastWindowStart = DateTime.UtcNow;
             lastWindow = new TimeWindow();

@@ -18,8 +18,8 @@ namespace VelriRen.Common.Extensions
       if (source == null) throw new ArgumentNullException(nameof(source));
 
       return (typeof(TSource).IsValueType)
-        ? (value == null) ? source.Any(isDefault) : source.Any(item => !isDefault(item) && string.Compare(item.ToString(), value, comparisonType) == 0)
-        : source.Any(item => string.Compare(item.ToString(), value, comparisonType) == 0);
+        ? (value == null) ? source.Any(isDefault) : source.Any(item => string.Compare(item.ToString(), value, comparisonType) == 0)
+        : source.Any(item => string.Compare(item?.ToString(), value, comparisonType) == 0);
     }
 
     /// <summary>

@@ -13,15 +13,15 @@ namespace VelriRen.Common.Extensions
 
         static StringEx()
         {
-            LowerLookup = new char[char.MaxValue];
-            for (var x = char.MinValue; x < char.MaxValue; x++)
-                LowerLookup[x] = Char.ToLower(x);
+            LowerLookup = new char[char.MaxValue + 1];
+            for (int x = char.MinValue; x <= char.MaxValue; x++)
+                LowerLookup[x] = Char.ToLower((char)x);
 
-            UpperLookup = new char[char.MaxValue];
-            for (var x = char.MinValue; x < char.MaxValue; x++)
-                UpperLookup[x] = Char.ToUpper(x);
+            UpperLookup = new char[char.MaxValue + 1];
+            for (int x = char.MinValue; x <= char.MaxValue; x++)
+                UpperLookup[x] = Char.ToUpper((char)x);
 
-            WhitespaceLookup = new bool[char.MaxValue];
+            WhitespaceLookup = new bool[char.MaxValue + 1];
             for (var x = char.MinValue; x < char.MaxValue; x++)
             {
                 switch (x)

@@ -170,7 +170,7 @@ namespace VelriRen.PSA.Common
     {
       if (key == "")
       {
-        return Encrypt(datum);
+        return Decrypt(datum);
       }
       return DoEncryption(datum, "d", key);
     }
@@ -185,7 +185,7 @@ namespace VelriRen.PSA.Common
     {
       if (key == "")
       {
-        return Decrypt(datum);
+        return Encrypt(datum);
       }
       return DoEncryption(datum, "e", key);
     }
