@@ -48,6 +48,11 @@ namespace VelriRen.PSA.Common
             PROCESS_INFORMATION pi = new PROCESS_INFORMATION();
             bool status = CreateProcess(null, $"{this.executable} {this.arguments.getCommandLineParameterString()}", IntPtr.Zero,
             IntPtr.Zero, false, 0, IntPtr.Zero, null, ref si, out pi);
+            if (!status)
+            {
+                MessageBox.Show("Manage failed to launch.");
+                return;
+            }
 
             WaitForInputIdle(pi.hProcess, INFINITE);
             this.waitForMainWindow(pi);

@@ -134,14 +134,19 @@ namespace VelriRen.PSA.Common
                         + System.Environment.NewLine + e.Message);
 
                     // if that fails delete individual files
-                    deleteFolderContents(cacheDir);
+                    deleteFolderContents(cacheDir, customDictionaryName);
                 }
             }
         }
-        private static void deleteFolderContents(System.IO.DirectoryInfo folder)
+        private static void deleteFolderContents(System.IO.DirectoryInfo folder, string customDictionaryName)
         {
             foreach (System.IO.FileInfo file in folder.GetFiles())
             {
+                if (file.Name.EndsWith(customDictionaryName) || file.Name.EndsWith(customDictionaryName + ".backup"))
+                {
+                    // keep the custom dictionary and its backup
+                    continue;
+                }
                 try
                 {
                     file.Delete();
@@ -156,7 +161,7 @@ namespace VelriRen.PSA.Common
             {
                 try
                 {
-                    deleteFolderContents(subfolder);
+                    deleteFolderContents(subfolder, customDictionaryName);
                     subfolder.Delete(true);
                 }
                 catch (System.Exception e)

@@ -51,6 +51,7 @@ namespace VelriRen.PSA.Common
                 throw new NullReferenceException("Do must be specified!");
             }
 
+            t?.Dispose();
             t = new Timer(HowLongFromNow);
 
             lock (t)

@@ -75,7 +75,7 @@ namespace VelriRen.PSA.Common
             string filePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Velriren_Manage");
             try
             {
-                CoreWebView2Environment.SetLoaderDllFolderPath(@"\runtimes\win-x64\native");
+                CoreWebView2Environment.SetLoaderDllFolderPath(@"runtimes\win-x64\native");
             }
             catch (Exception)
             {
@@ -87,8 +87,10 @@ namespace VelriRen.PSA.Common
                 await psaBrowser.EnsureCoreWebView2Async(env);
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Debug.WriteLine(e.Message);
+                return;
             }
 
             url = GetAuthenticationUrl();
@@ -144,8 +146,8 @@ namespace VelriRen.PSA.Common
         {
             return getOrigin() + @"/" +
                    authenticationDetails.Directory + String.Format("/login/auth/authenticationwrapper.rails?cpy={0}&mem={1}", 
-                    authenticationDetails.CompanyName, 
-                    authenticationDetails.MemberId);
+                    System.Net.WebUtility.UrlEncode(authenticationDetails.CompanyName), 
+                    System.Net.WebUtility.UrlEncode(authenticationDetails.MemberId));
         }
 
         protected string getOrigin()

@@ -17,7 +17,7 @@ namespace VelriRen.PSA.Common
         private Color _darkBarColor;
 
         private Brush barBrush;
-        private Brush darkBarBrush;
+        private Brush darkBarBrush = new SolidBrush(Color.Empty);
         private int margin;
 
         private string text;
@@ -65,6 +65,7 @@ namespace VelriRen.PSA.Common
             set
             {
                 _darkBarColor = value;
+                darkBarBrush.Dispose();
                 darkBarBrush = new SolidBrush(value);
                 Invalidate();
             }
@@ -79,6 +80,7 @@ namespace VelriRen.PSA.Common
             set
             {
                 _barColor = value;
+                barBrush?.Dispose();
                 barBrush = new SolidBrush(value);
                 Invalidate();
             }
@@ -114,13 +116,14 @@ namespace VelriRen.PSA.Common
 
         protected override void OnResize(EventArgs e)
         {
+            base.OnResize(e);
             Invalidate();
         }
 
         public override string Text
         {
             get { return text; }
-            set { text = value; }
+            set { text = value; Invalidate(); }
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -131,10 +134,11 @@ namespace VelriRen.PSA.Common
             int x = (int)(Width * m);
 
             Rectangle borderBound = new Rectangle(margin, margin, Width - 1 - margin, Height - 1 - margin);
-            if (borderBrush == null)
-                borderBrush = new LinearGradientBrush(borderBound, BarColor, DarkBarColor, 00f, true);
+            borderBrush?.Dispose();
+            borderBrush = new LinearGradientBrush(borderBound, BarColor, DarkBarColor, 00f, true);
             Pen borderPen = new Pen(borderBrush, 1);
             g.DrawRectangle(borderPen, borderBound);
+            borderPen.Dispose();
 
             Rectangle valueRect = new Rectangle(1 + margin, 1 + margin, x - 2 - margin, Height - 2 - margin);
             g.FillRectangle(Brushes.White, valueRect);
@@ -146,6 +150,7 @@ namespace VelriRen.PSA.Common
                 if (bound.Size.Width > 1)
                     bound.Inflate(-1, -1);
                 g.FillRectangle(valueBrush, bound);
+                valueBrush.Dispose();
 
             }
 
@@ -156,6 +161,7 @@ namespace VelriRen.PSA.Common
                 stringFormat.LineAlignment = StringAlignment.Center;
 
                 g.DrawString(Text, PsaStyle.StandardFont, Brushes.Black, borderBound, stringFormat);
+                stringFormat.Dispose();
             }
         }
 
@@ -170,6 +176,9 @@ namespace VelriRen.PSA.Common
                 {
                     components.Dispose();
                 }
+                barBrush?.Dispose();
+                darkBarBrush.Dispose();
+                borderBrush?.Dispose();
             }
             base.Dispose(disposing);
         }

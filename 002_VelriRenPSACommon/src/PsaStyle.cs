@@ -66,7 +66,7 @@ namespace VelriRen.PSA.Common
             uint dummy = 0;
             privateFontCollection.AddMemoryFont(fontMemPointer, Resources.Roboto_Regular.Length);
             AddFontMemResourceEx(fontMemPointer, (uint)Resources.Roboto_Regular.Length, IntPtr.Zero, ref dummy);
-            Marshal.FreeCoTaskMem(fontMemPointer);
+            // the collection reads the font from fontMemPointer for as long as it lives, so it is never freed
         }
     }
 }

@@ -31,7 +31,7 @@ namespace VelriRen.PSA.Common
 		public int TabIndex
 		{
 			get => textBox.TabIndex;
-			set => textBox.TabIndex = value;
+			set => textBox.TabIndex = base.TabIndex = value;
 		}
 		#endregion Properties
 

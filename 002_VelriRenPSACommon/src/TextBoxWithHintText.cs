@@ -52,6 +52,11 @@ namespace VelriRen.PSA.Common
                 displayingHintText = false;
                 Text = text;
             }
+            else
+            {
+                displayingHintText = !string.IsNullOrEmpty(HintText);
+                Text = HintText;
+            }
         }
 
         public override string Text
@@ -143,7 +148,7 @@ namespace VelriRen.PSA.Common
             return e.KeyData != Keys.Tab &&
                     e.KeyCode != Keys.ShiftKey &&
                     e.KeyCode != Keys.ControlKey &&
-                    e.KeyCode != Keys.Alt &&
+                    e.KeyCode != Keys.Menu &&
                     e.KeyCode != Keys.Return;
         }
 

@@ -155,6 +155,12 @@ namespace VelriRen.Tests.PsaCommon
                 bar.DrawToBitmap(picture, new Rectangle(0, 0, 200, 24));
                 Assert.True(isRed(90, 12));
                 Assert.False(isRed(110, 12));
+
+                // without a dark bar colour
+                bar = new PsaProgressBar { Size = new Size(200, 24), BackColor = Color.White, BarColor = Color.Red, Max = 100, Value = 50 };
+                bar.DrawToBitmap(picture, new Rectangle(0, 0, 200, 24));
+                Assert.NotEqual(Color.White.ToArgb(), picture.GetPixel(30, 12).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), picture.GetPixel(150, 12).ToArgb());
             });
         }
 
@@ -211,6 +217,9 @@ namespace VelriRen.Tests.PsaCommon
                 box.SetText("typed");
                 Assert.Equal("typed", box.Text);
                 Assert.Equal('*', box.PasswordChar);
+                box.SetText("");
+                Assert.Equal("", box.Text);
+                Assert.Equal("Password", shown());
             });
         }
     }

@@ -62,6 +62,30 @@ namespace VelriRen.Tests.PsaCommon
             await ClearCacheHelper.ClearCefCacheForMemberAsync(PsaServerFixture.Member, server.Site, PsaServerFixture.Directory, PsaServerFixture.Company, "custom.dic");
 
             Assert.Equal(new[] { "custom.dic", "custom.dic.backup" }, Directory.GetFiles(cache).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal));
+
+            // a file that cannot be deleted, as one the browser holds, leaves the others to be deleted one by one
+            var locked = Path.Combine(cache, "locked");
+            File.WriteAllText(locked, "locked");
+            File.WriteAllText(Path.Combine(cache, "index"), "index");
+            Assert.Equal(0, run("chattr", "+i " + locked));
+            try
+            {
+                await ClearCacheHelper.ClearCefCacheForMemberAsync(PsaServerFixture.Member, server.Site, PsaServerFixture.Directory, PsaServerFixture.Company, "custom.dic");
+            }
+            finally
+            {
+                run("chattr", "-i " + locked);
+            }
+            Assert.Equal(new[] { "custom.dic", "custom.dic.backup", "locked" }, Directory.GetFiles(cache).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal));
+        }
+
+        private static int run(string program, string arguments)
+        {
+            using (var process = System.Diagnostics.Process.Start(program, arguments))
+            {
+                process.WaitForExit();
+                return process.ExitCode;
+            }
         }
 
         [Fact]
@@ -165,7 +189,7 @@ namespace VelriRen.Tests.PsaCommon
                 {
                     Site = server.Site,
                     Directory = PsaServerFixture.Directory,
-                    CompanyName = PsaServerFixture.Company,
+                    CompanyName = "a&b co",
                     MemberId = PsaServerFixture.Member,
                 });
                 form.AuthenticationSucceeded += (sender, e) =>
@@ -178,7 +202,7 @@ namespace VelriRen.Tests.PsaCommon
             });
 
             var signedIn = JObject.Parse(authParams);
-            Assert.Equal(PsaServerFixture.Company, (string)signedIn["companyName"]);
+            Assert.Equal("a&b co", (string)signedIn["companyName"]);
             Assert.Equal(PsaServerFixture.Member, (string)signedIn["memberId"]);
             Assert.False(string.IsNullOrEmpty((string)signedIn["sessionId"]));
         }
