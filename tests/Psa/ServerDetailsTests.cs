@@ -35,6 +35,8 @@ namespace VelriRen.Tests.Psa
             Assert.Equal(controls + separator + "cache" + separator, await ClientConfig.GetCacheDirectoryAsync(member, server.Site, dir, company));
             Assert.Equal(versionRoot + "data" + separator, await ClientConfig.GetDataDirectoryAsync(member, server.Site, dir, company));
             Assert.Equal(versionRoot + "images" + separator, await ClientConfig.GetImageCacheDirectoryAsync(member, server.Site, dir, company));
+            // another member, later in the same process, gets a folder of their own
+            Assert.Equal(versionRoot.Replace(member, "member2"), await ClientConfig.GetVersionRootDirectoryAsync("member2", server.Site, dir, company));
 
             var missing = await Assert.ThrowsAsync<ApplicationException>(() => ClientConfig.GetDataDirectoryAsync(member, server.Site, dir, ""));
             Assert.Equal("CompanyName is Required", missing.Message);

@@ -9,8 +9,6 @@ namespace VelriRen.Tests.Support
 {
     /// <summary>
     /// The PSA server stand-in (stubs/PsaServer), on a free port of this machine, serving a data folder of its own.
-    /// ClientConfig and ServerDetailsCaller keep the first answers they get in static fields, so every test asks
-    /// for the same site, directory, company and member.
     /// </summary>
     public class PsaServerFixture : IDisposable
     {

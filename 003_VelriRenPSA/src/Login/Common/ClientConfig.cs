@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
@@ -13,8 +14,9 @@ namespace VelriRen.PSA.Login.Common
 		public const string CefName = "VelriRen.exe";
 		public const string AppUserModelId = @"velriren.psa";
 
-		static string cacheDir;
-		static string versionRootDir;
+		// each for the site and directory, or the member, site, directory and company, it was made for
+		static readonly ConcurrentDictionary<string, string> cacheDirs = new ConcurrentDictionary<string, string>();
+		static readonly ConcurrentDictionary<string, string> versionRootDirs = new ConcurrentDictionary<string, string>();
 
 		private string _userName;
 		public string Username
@@ -184,13 +186,15 @@ namespace VelriRen.PSA.Login.Common
 
 		public static async Task<string> GetCacheDirectoryAsync(string site, string psaDir)
 		{
-			if (cacheDir != null)
+			var appBaseUrl = getAppBaseUrl(site, psaDir);
+			string cacheDir;
+			if (cacheDirs.TryGetValue(appBaseUrl, out cacheDir))
 			{
 				return cacheDir;
 			}
 
-			var details = await ServerDetailsCaller.GetServerDetailsAsync(getAppBaseUrl(site, psaDir));
-			return cacheDir = GetCachePath(details.AppFilesLocation, details.CacheFilesLocation);
+			var details = await ServerDetailsCaller.GetServerDetailsAsync(appBaseUrl);
+			return cacheDirs[appBaseUrl] = GetCachePath(details.AppFilesLocation, details.CacheFilesLocation);
 		}
 
 		public static async Task<string> GetCacheDirectoryAsync(string memberId, string psaSite, string psaDir, string companyName)
@@ -258,7 +262,9 @@ namespace VelriRen.PSA.Login.Common
 
 		public static async Task<string> GetVersionRootDirectoryAsync(string memberId, string psaSite, string psaDir, string companyName)
 		{
-			if (versionRootDir != null)
+			var key = string.Join("|", memberId, psaSite, psaDir, companyName);
+			string versionRootDir;
+			if (versionRootDirs.TryGetValue(key, out versionRootDir))
 			{
 				return versionRootDir;
 			}
@@ -270,7 +276,7 @@ namespace VelriRen.PSA.Login.Common
 			cache = System.IO.Path.Combine(cache, companyName);
 			cache = System.IO.Path.Combine(cache, memberId);
 			cache += Path.DirectorySeparatorChar;
-			return versionRootDir = cache;
+			return versionRootDirs[key] = cache;
 		}
 
 		public static async Task<string> GetCefDirectoryAsync(string memberId, string psaSite, string psaDir, string companyName)
@@ -381,6 +387,7 @@ namespace VelriRen.PSA.Login.Common
 	public static class ServerDetailsCaller
 	{
 		private static ServerDetails serverDetails = null;
+		private static string serverDetailsUrl; // the appBaseUrl that serverDetails came from
 		private static readonly System.Threading.SemaphoreSlim semaphoreSlim = new System.Threading.SemaphoreSlim(1, 1);
 
 		public static async System.Threading.Tasks.ValueTask<ServerDetails> GetServerDetailsAsync(string appBaseUrl)
@@ -390,7 +397,7 @@ namespace VelriRen.PSA.Login.Common
 
 			try
 			{
-				if (serverDetails != null)
+				if (serverDetails != null && serverDetailsUrl == appBaseUrl)
 				{
 					return serverDetails;
 				}
@@ -417,6 +424,7 @@ namespace VelriRen.PSA.Login.Common
 					serverDetails = new ServerDetails();
 				}
 
+				serverDetailsUrl = appBaseUrl;
 				return serverDetails;
 			}
 			finally

@@ -22,7 +22,7 @@ namespace VelriRen.PSA.Domain.Shared.Login
 		public static readonly string ReleaseVersionNumberExtended = GetReleaseVersionExtended(YearPrefix, YearSuffix, VersionNumberMajor, VersionNumberMinor);
 		public static readonly string CopyrightYear = $"{YearPrefix.ToString()}{YearSuffix.ToString()}";
 		public static readonly string AssemblyVersionNumberLoginFile = GetAssemblyVersionLoginFile(YearSuffix, VersionNumberMajor, VersionNumberMinor);		
-		public static readonly string ShowVersionNumber = GetAssemblyVersion(YearSuffix, VersionNumberMajor, VersionNumberMinor);
+		public static readonly string ShowVersionNumber = GetAssemblyVersion(ShowYearSuffix, ShowVersionNumberMajor, ShowVersionNumberMinor);
 
 		public static string GetReleaseVersionFromAssembly(string assemblyVersion)
 		{
