@@ -71,9 +71,9 @@ namespace VelriRen.PSA.Common
                 {
                     hWnd = (int)Process.GetProcessById((int)processInformation.dwProcessId).MainWindowHandle;
                 }
-                catch (ArgumentException s)
+                catch (ArgumentException e)
                 {
-                    Debug.Print(s.Message);
+                    Debug.Print(e.Message);
                     MessageBox.Show("Manage failed to launch.");
                     return;
                 }

@@ -62,7 +62,7 @@ namespace VelriRen.PSA.Common
                     t.AutoReset = true;
                 }
 
-                t.Elapsed += (e, f) =>
+                t.Elapsed += (sender, args) =>
                              {
                                  Do(this, EventArgs.Empty);
                                  IsDone = true;

@@ -72,7 +72,7 @@ namespace VelriRen.PSA.Common
         {
             this.authenticationDetails = authenticationDetails;
 
-            string filePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Velriren_Manage");
+            string userDataFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Velriren_Manage");
             try
             {
                 CoreWebView2Environment.SetLoaderDllFolderPath(@"runtimes\win-x64\native");
@@ -83,7 +83,7 @@ namespace VelriRen.PSA.Common
             }
             try
             {
-                CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(userDataFolder: filePath);
+                CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(userDataFolder: userDataFolder);
                 await psaBrowser.EnsureCoreWebView2Async(env);
 
             }

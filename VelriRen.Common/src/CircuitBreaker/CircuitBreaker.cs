@@ -143,13 +143,13 @@ namespace VelriRen.Common.CircuitBreaker
     {
       lock(lockObj)
       {
-        var b = this.state == CircuitState.Closed || this.state == CircuitState.HalfOpen;
-        if(this.state == CircuitState.HalfOpen && b)
+        var allowed = this.state == CircuitState.Closed || this.state == CircuitState.HalfOpen;
+        if(this.state == CircuitState.HalfOpen && allowed)
         {
           halfOpenExecutionId = executionId;
         }
         onEvent(CircuitEvent.EvaluatedAllowRequest, executionId);
-        return b;
+        return allowed;
       }
     }
   }

@@ -69,24 +69,24 @@ namespace VelriRen.Common.CircuitBreaker
       }
     }
 
-    private void executeFunc(int z)
+    private void executeFunc(int index)
     {
       while (!stopped)
       {
-        autoResetEvents[z].WaitOne();
+        autoResetEvents[index].WaitOne();
         try
         {
-          var result = functions[z].Function();
-          functions[z].OnSuccess(result);
+          var result = functions[index].Function();
+          functions[index].OnSuccess(result);
         }
         catch (Exception e)
         {
-          functions[z].OnFailure(e);
+          functions[index].OnFailure(e);
         }
 
         lock (lockObject)
         {
-          execState[z] = ExecutorState.Waiting;
+          execState[index] = ExecutorState.Waiting;
         }
       }
     }

@@ -126,16 +126,16 @@ namespace VelriRen.PSA.Common
       {
         btArray[nIndex] = byte.Parse(encText.Substring(nIndex * 3, 3));
       }
-      var arr = Encoding.Unicode.GetBytes(key);
+      var bytesKey = Encoding.Unicode.GetBytes(key);
       var iv = Encoding.Unicode.GetBytes("1234567890123456");
       var rj = SymmetricAlgorithm.Create();
       Array.Resize(ref iv, rj.BlockSize / 8);
       var mStream = new MemoryStream();
-      var io = new CryptoStream(mStream, rj.CreateDecryptor(arr, iv), CryptoStreamMode.Write);
-      io.Write(btArray, 0, btArray.Length);
-      io.FlushFinalBlock();
-      io.Flush();
-      io.Close();
+      var cryptoStream = new CryptoStream(mStream, rj.CreateDecryptor(bytesKey, iv), CryptoStreamMode.Write);
+      cryptoStream.Write(btArray, 0, btArray.Length);
+      cryptoStream.FlushFinalBlock();
+      cryptoStream.Flush();
+      cryptoStream.Close();
       var bytes = mStream.ToArray();
       return Encoding.Unicode.GetString(bytes);
     }
