@@ -54,9 +54,8 @@ namespace VelriRen.PSA.Common
 
                 if (value != null)
                 {
-                    var wnd = (Control)value;
-                    wnd.Location = this.Position;
-                    ((IFilter)wnd).OriginalPosition = this.Position;
+                    ((Control)value).Location = this.Position;
+                    value.OriginalPosition = this.Position;
                 }
             }
         }

@@ -37,16 +37,14 @@ namespace VelriRen.PSA.Common
             Encoding encoding = Encoding.GetEncoding(1252);
             byte[] datumBytes = encoding.GetBytes(datum);
             string encryptionCode = "RASCENCRYPT101";
-            string encryptedDecrypted = "";
             byte[] matchingBytes = encoding.GetBytes(encryptionCode);
             byte[] matchingCodePage = new byte[datumBytes.Length];
             byte[] encryptedDecryptedBytes = new byte[datumBytes.Length];
             int x = 0;
             int i = 0;
-            i = 0;
             while (i < datumBytes.Length)
             {
-                matchingCodePage[i] = (byte) matchingBytes[x];
+                matchingCodePage[i] = matchingBytes[x];
                 if (x + 1 < matchingBytes.Length)
                 {
                     x += 1;
@@ -92,8 +90,7 @@ namespace VelriRen.PSA.Common
                     i++;
                 }
             }
-            encryptedDecrypted = new string(encoding.GetChars(encryptedDecryptedBytes));
-            return encryptedDecrypted;
+            return new string(encoding.GetChars(encryptedDecryptedBytes));
         }
     }
 }

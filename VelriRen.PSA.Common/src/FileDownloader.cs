@@ -52,8 +52,7 @@ namespace VelriRen.PSA.Common
             request.Headers.Add("Accept-Encoding", "gzip,deflate");
             HttpContentEncoding encoding;
             MemoryStream dllData;
-            Task<WebResponse> webResponseTask = request.GetResponseAsync();
-            using (WebResponse webResponse = await webResponseTask)
+            using (WebResponse webResponse = await request.GetResponseAsync())
             {
                 string contentEncoding = webResponse.Headers["Content-Encoding"];
                 if (string.IsNullOrWhiteSpace(contentEncoding) ||
@@ -115,11 +114,11 @@ namespace VelriRen.PSA.Common
             using (dllData)
             using (Stream s = encoding == HttpContentEncoding.Deflate
                 ? (Stream)new DeflateStream(dllData, CompressionMode.Decompress)
-                : ((encoding == HttpContentEncoding.Gzip)
+                : encoding == HttpContentEncoding.Gzip
                     ? new GZipStream(dllData, CompressionMode.Decompress)
-                    : (Stream)null))
+                    : null)
             {
-                if ((s == null))
+                if (s == null)
                 {
                     return dllData.ToArray();
                 }

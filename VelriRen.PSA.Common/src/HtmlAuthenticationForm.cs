@@ -50,7 +50,7 @@ namespace VelriRen.PSA.Common
 
             LoadFormAsync(authenticationDetails);
 
-            psaBrowser.NavigationStarting += new EventHandler<CoreWebView2NavigationStartingEventArgs>(OnBrowserNavigating);
+            psaBrowser.NavigationStarting += OnBrowserNavigating;
 
             Controls.Add(psaBrowser);
 
@@ -152,7 +152,7 @@ namespace VelriRen.PSA.Common
 
         protected string getOrigin()
         {
-            return @WebServiceCommunication.GetProtocolName() + authenticationDetails.Site;
+            return WebServiceCommunication.GetProtocolName() + authenticationDetails.Site;
         }
         #endregion
 

@@ -93,8 +93,7 @@ namespace VelriRen.PSA.Common
                 addFile(dependencyNode, files);
             }
 
-            ICollection<FileInfo> fileCollection = files.Cast<DictionaryEntry>().Select(entry => (FileInfo)entry.Value).ToList();
-            return fileCollection;
+            return files.Cast<DictionaryEntry>().Select(entry => (FileInfo)entry.Value).ToList();
         }
 
         public string GetLatestLoginVersionNumber()
@@ -106,7 +105,7 @@ namespace VelriRen.PSA.Common
         public bool IsLoginVersionUpdateAvailable(Version currentVersion)
         {
             string latestLoginVersionNumber = this.GetLatestLoginVersionNumber();
-            string loginShowVersion = VelriRen.PSA.Domain.Shared.Login.LoginVersion.ShowVersionNumber;
+            string loginShowVersion = LoginVersion.ShowVersionNumber;
             if (latestLoginVersionNumber == null || currentVersion == null)
                 return false;
 

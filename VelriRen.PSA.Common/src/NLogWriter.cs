@@ -28,8 +28,7 @@ namespace VelriRen.PSA.Common
         private static void OutputToNlog(LogLevel logLevel, string json)
         {
             Debug.WriteLine(json);
-            Logger logger = getLogger();
-            logger.Log(logLevel, json);
+            getLogger().Log(logLevel, json);
         }
 
         private static Log getLogEntry(LogLevel type, string message, Exception ex = null)

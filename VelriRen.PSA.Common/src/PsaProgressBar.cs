@@ -130,12 +130,12 @@ namespace VelriRen.PSA.Common
         {
             Graphics g = e.Graphics;
             g.Clear(BackColor);
-            float m = _min != _max ? (_value - _min) / ((float)_max - (float)_min) : 0f;
+            float m = _min != _max ? (_value - _min) / ((float)_max - _min) : 0f;
             int x = (int)(Width * m);
 
             Rectangle borderBound = new Rectangle(margin, margin, Width - 1 - margin, Height - 1 - margin);
             borderBrush?.Dispose();
-            borderBrush = new LinearGradientBrush(borderBound, BarColor, DarkBarColor, 00f, true);
+            borderBrush = new LinearGradientBrush(borderBound, BarColor, DarkBarColor, 0f, true);
             Pen borderPen = new Pen(borderBrush, 1);
             g.DrawRectangle(borderPen, borderBound);
             borderPen.Dispose();

@@ -64,8 +64,8 @@ namespace VelriRen.PSA.Common
             IntPtr fontMemPointer = Marshal.AllocCoTaskMem(fontdata.Length);
             Marshal.Copy(fontdata, 0, fontMemPointer, fontdata.Length);
             uint dummy = 0;
-            privateFontCollection.AddMemoryFont(fontMemPointer, Resources.Roboto_Regular.Length);
-            AddFontMemResourceEx(fontMemPointer, (uint)Resources.Roboto_Regular.Length, IntPtr.Zero, ref dummy);
+            privateFontCollection.AddMemoryFont(fontMemPointer, fontdata.Length);
+            AddFontMemResourceEx(fontMemPointer, (uint)fontdata.Length, IntPtr.Zero, ref dummy);
             // the collection reads the font from fontMemPointer for as long as it lives, so it is never freed
         }
     }

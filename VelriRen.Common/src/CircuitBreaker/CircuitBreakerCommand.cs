@@ -80,9 +80,8 @@ namespace VelriRen.Common.CircuitBreaker
      */
     public T Execute()
     {
-      T returnValue;
+      T returnValue = default(T);
       var handle = new AutoResetEvent(false);
-      returnValue = default(T);
       Exception errorThrown = null;
       bool executionCompleted = false;
       bool timedOut = false;

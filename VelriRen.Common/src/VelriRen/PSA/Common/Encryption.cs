@@ -222,7 +222,7 @@ namespace VelriRen.PSA.Common
     }
     private static string DoEncryption(string datum, string mode, string key)
     {
-      if ((String.IsNullOrEmpty(datum)))
+      if (String.IsNullOrEmpty(datum))
       {
         return datum;
       }
@@ -266,11 +266,11 @@ namespace VelriRen.PSA.Common
           {
             if (bdatum[i] < bbuffer[i])
             {
-              bresult[nIndex] = (byte) (((bdatum[i] + 255) - bbuffer[i]));
+              bresult[nIndex] = (byte) (bdatum[i] + 255 - bbuffer[i]);
             }
             else
             {
-              bresult[nIndex] = (byte) ((bdatum[i] - bbuffer[i]));
+              bresult[nIndex] = (byte) (bdatum[i] - bbuffer[i]);
             }
             nIndex += 1;
           }

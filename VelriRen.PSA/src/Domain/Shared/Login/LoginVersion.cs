@@ -20,7 +20,7 @@ namespace VelriRen.PSA.Domain.Shared.Login
 		public static readonly string ReleaseVersionNumber = GetReleaseVersion(YearPrefix, YearSuffix, VersionNumberMajor);
 		public static readonly string AssemblyVersionNumber = GetAssemblyVersion(YearSuffix, VersionNumberMajor, VersionNumberMinor);
 		public static readonly string ReleaseVersionNumberExtended = GetReleaseVersionExtended(YearPrefix, YearSuffix, VersionNumberMajor, VersionNumberMinor);
-		public static readonly string CopyrightYear = $"{YearPrefix.ToString()}{YearSuffix.ToString()}";
+		public static readonly string CopyrightYear = $"{YearPrefix}{YearSuffix}";
 		public static readonly string AssemblyVersionNumberLoginFile = GetAssemblyVersionLoginFile(YearSuffix, VersionNumberMajor, VersionNumberMinor);		
 		public static readonly string ShowVersionNumber = GetAssemblyVersion(ShowYearSuffix, ShowVersionNumberMajor, ShowVersionNumberMinor);
 
@@ -38,12 +38,12 @@ namespace VelriRen.PSA.Domain.Shared.Login
 
 		private static string GetVersion(int yearSuffix, int versionNumberMajor)
 		{
-			return $"{yearSuffix.ToString()}.{versionNumberMajor.ToString()}";
+			return $"{yearSuffix}.{versionNumberMajor}";
 		}
 
 		private static string GetAssemblyVersion(int yearSuffix, int versionNumberMajor, int versionNumberMinor)
 		{
-			return $"{yearSuffix.ToString()}.{versionNumberMajor.ToString()}.{versionNumberMinor.ToString()}.0";
+			return $"{yearSuffix}.{versionNumberMajor}.{versionNumberMinor}.0";
 		}
 
 		private static string GetAssemblyVersionLoginFile(int yearSuffix, int versionNumberMajor, int versionNumberMinor)
@@ -53,7 +53,7 @@ namespace VelriRen.PSA.Domain.Shared.Login
 
 		private static string GetReleaseVersion(int yearPrefix, int yearSuffix, int versionNumberMajor)
 		{
-			return $"{yearPrefix.ToString()}{yearSuffix.ToString()}.{versionNumberMajor.ToString()}";
+			return $"{yearPrefix}{yearSuffix}.{versionNumberMajor}";
 		}
 
 		private static string GetReleaseVersionExtended(int yearPrefix, int yearSuffix, int versionNumberMajor, int versionNumberMinor)
