@@ -8,7 +8,7 @@ using Xunit;
 namespace VelriRen.Tests.PsaCommon
 {
     /// <summary>
-    /// The jobs that call the Windows API (a stand-in under Mono).
+    /// The parts that call the Windows API (a stand-in under Mono).
     /// </summary>
     public class WindowsApiTests
     {

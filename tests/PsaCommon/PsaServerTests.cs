@@ -19,10 +19,10 @@ using Xunit;
 namespace VelriRen.Tests.PsaCommon
 {
     /// <summary>
-    /// The jobs of VelriRen.PSA.Common that talk to the PSA server.
+    /// The parts of VelriRen.PSA.Common that talk to the PSA server.
     /// </summary>
     [Collection("PSA server")]
-    public class ServerJobsTests
+    public class PsaServerTests
     {
         private const string ModuleFilesXml = @"<dependencies>
   <latestlogin version=""25.2.0.0"" />
@@ -44,7 +44,7 @@ namespace VelriRen.Tests.PsaCommon
 
         private readonly PsaServerFixture server;
 
-        public ServerJobsTests(PsaServerFixture server)
+        public PsaServerTests(PsaServerFixture server)
         {
             this.server = server;
         }
