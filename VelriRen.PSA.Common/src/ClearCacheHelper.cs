@@ -115,14 +115,9 @@ namespace VelriRen.PSA.Common
                     var localFiles = Directory.GetFiles(cefCache).ToList();
                     foreach (var file in localFiles)
                     {
-                        if (file.EndsWith(customDictionaryName))
+                        if (isCustomDictionary(file, customDictionaryName))
                         {
-                            // keep the custom dictionary
-                            continue;
-                        }
-                        if (file.EndsWith(customDictionaryName + ".backup"))
-                        {
-                            // keep the custom dictionary backup
+                            // keep the custom dictionary and its backup
                             continue;
                         }
                         File.Delete(file);
@@ -138,11 +133,16 @@ namespace VelriRen.PSA.Common
                 }
             }
         }
+        private static bool isCustomDictionary(string file, string customDictionaryName)
+        {
+            return file.EndsWith(customDictionaryName) || file.EndsWith(customDictionaryName + ".backup");
+        }
+
         private static void deleteFolderContents(System.IO.DirectoryInfo folder, string customDictionaryName)
         {
             foreach (System.IO.FileInfo file in folder.GetFiles())
             {
-                if (file.Name.EndsWith(customDictionaryName) || file.Name.EndsWith(customDictionaryName + ".backup"))
+                if (isCustomDictionary(file.Name, customDictionaryName))
                 {
                     // keep the custom dictionary and its backup
                     continue;
