@@ -54,9 +54,14 @@ namespace VelriRen.PSA.Common
             }
             else
             {
-                displayingHintText = !string.IsNullOrEmpty(HintText);
-                Text = HintText;
+                showHintText();
             }
+        }
+
+        private void showHintText()
+        {
+            displayingHintText = !string.IsNullOrEmpty(HintText);
+            Text = HintText;
         }
 
         public override string Text
@@ -158,8 +163,7 @@ namespace VelriRen.PSA.Common
 
             if (Text == "")
             {
-                displayingHintText = !string.IsNullOrEmpty(HintText);
-                Text = HintText;
+                showHintText();
             }
 
             Blur?.Invoke(this, e);
