@@ -22,8 +22,6 @@ namespace VelriRen.PSA.Common
 
         private string text;
 
-        private LinearGradientBrush borderBrush = null;
-
         public int Margin
         {
             get { return margin; }
@@ -134,11 +132,11 @@ namespace VelriRen.PSA.Common
             int x = (int)(Width * m);
 
             Rectangle borderBound = new Rectangle(margin, margin, Width - 1 - margin, Height - 1 - margin);
-            borderBrush?.Dispose();
-            borderBrush = new LinearGradientBrush(borderBound, BarColor, DarkBarColor, 0f, true);
-            Pen borderPen = new Pen(borderBrush, 1);
-            g.DrawRectangle(borderPen, borderBound);
-            borderPen.Dispose();
+            using (var borderBrush = new LinearGradientBrush(borderBound, BarColor, DarkBarColor, 0f, true))
+            using (var borderPen = new Pen(borderBrush, 1))
+            {
+                g.DrawRectangle(borderPen, borderBound);
+            }
 
             Rectangle valueRect = new Rectangle(1 + margin, 1 + margin, x - 2 - margin, Height - 2 - margin);
             g.FillRectangle(Brushes.White, valueRect);
@@ -178,7 +176,6 @@ namespace VelriRen.PSA.Common
                 }
                 barBrush?.Dispose();
                 darkBarBrush.Dispose();
-                borderBrush?.Dispose();
             }
             base.Dispose(disposing);
         }
